@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -6,14 +8,15 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
     public class StartTests
     {
         [Fact]
-        public void OpensOnStep1WithNextDisabled()
+        public void OpensOnStep1WithNextDisabledAndSimplifiedTexts()
         {
-            using (Deployment form = new Deployment())
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("zh-CN");
+            using (Deployment form = Wizard.Start())
             {
-                form.Show();
-                Application.DoEvents();
-                Assert.True(form.Controls.Find("panStep1", true)[0].Visible);
-                Assert.False(form.Controls.Find("btnNext", true)[0].Enabled);
+                Assert.True(form.Get<Panel>("panStep1").Visible);
+                Assert.False(form.Get<Button>("btnNext").Enabled);
+                Assert.Equal("第一步：检测系统网址", form.Get<GroupBox>("gbMain").Text);
+                Assert.Equal("请确定网路是连通状态，并输入OnlineERP的网址，进行检测。", form.Get<Label>("lblStep1Title").Text);
             }
         }
     }
