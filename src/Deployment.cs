@@ -507,6 +507,7 @@ namespace Priratec.Windows.Forms.ClientDeployment
                 chkStep4Content.SetItemChecked(1, true);
                 WriteCookie();
                 RegMSFile();
+                btnNext.Enabled = true;
             }
             catch (Exception ex)
             {

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -30,7 +32,7 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
         public static List<string> Answering(Action action)
         {
             List<string> texts = new List<string>();
-            using (Timer timer = new Timer { Interval = 50 })
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
             {
                 timer.Tick += delegate
                 {
@@ -46,9 +48,42 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
             return texts;
         }
 
-        public static List<string> Click(this Form form, string button)
+        public static List<string> Press(this Form form, string button)
         {
             return Answering(() => form.Get<Button>(button).PerformClick());
+        }
+
+        /// <summary>Types the address in step 1 and clicks Check.</summary>
+        public static List<string> Check(this Form form, string address)
+        {
+            form.Get<TextBox>("txtStep1Address").Text = address;
+            return form.Press("btnStep1Check");
+        }
+
+        public static string Text(string key)
+        {
+            return CResourceManager.GetValue(key);
+        }
+    }
+
+    /// <summary>
+    /// A test of the wizard on the stand-in machine, under the default (Simplified) language; what
+    /// it leaves in the registry, the caspol policy and the browser list is removed after it.
+    /// </summary>
+    public abstract class WizardTest : IDisposable
+    {
+        readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+
+        protected WizardTest()
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("zh-CN");
+            StandIns.Reset();
+        }
+
+        public void Dispose()
+        {
+            StandIns.Reset();
+            Thread.CurrentThread.CurrentCulture = culture;
         }
     }
 }

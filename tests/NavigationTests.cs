@@ -1,0 +1,69 @@
+using System.Windows.Forms;
+using Xunit;
+
+namespace Priratec.Windows.Forms.ClientDeployment.Tests
+{
+    public class NavigationTests : WizardTest
+    {
+        static void AssertOn(Deployment form, string step)
+        {
+            Assert.True(form.Get<Panel>(step).Visible, step);
+        }
+
+        [Fact]
+        public void WithDotNetPresentNextRunsTheSettingsShowsStep5AndFinishCloses()
+        {
+            StandIns.Installed(true, null);
+            using (Deployment form = Wizard.Start())
+            {
+                form.Check(StandIns.Site);
+                form.Press("btnNext");
+                AssertOn(form, "panStep5");
+                Assert.Equal(2, form.Get<CheckedListBox>("chkStep4Content").CheckedItems.Count);
+                Assert.Equal(Wizard.Text("DEPLOYMENT.FINISHTITLE"), form.Get<Button>("btnNext").Text);
+                form.Press("btnNext");
+                Assert.False(form.Visible);
+            }
+        }
+
+        [Fact]
+        public void WithoutDotNetAndMdacTheWizardWalksEveryStep()
+        {
+            using (Deployment form = Wizard.Start())
+            {
+                form.Check(StandIns.Site);
+                form.Press("btnNext");
+                AssertOn(form, "panStep2");
+                Assert.False(form.Get<Button>("btnNext").Enabled);
+                StandIns.Installed(true, null);
+                Assert.Equal(new[] { Wizard.Text("DEPLOYMENT.CHECKSUCCEED") }, form.Press("btnStep2Check"));
+                form.Press("btnNext");
+                AssertOn(form, "panStep3");
+                StandIns.Installed(true, "2.81.1117.0");
+                form.Press("btnStep3Check");
+                form.Press("btnNext");
+                AssertOn(form, "panStep4");
+                form.Press("btnPrevious");
+                AssertOn(form, "panStep1");
+                Assert.True(form.Get<Button>("btnNext").Enabled);
+            }
+        }
+
+        [Fact]
+        public void WithMdacNewEnoughStep2GoesStraightToStep4ThenStep5()
+        {
+            StandIns.Installed(false, "2.81.1117.0");
+            using (Deployment form = Wizard.Start())
+            {
+                form.Check(StandIns.Site);
+                form.Press("btnNext");
+                StandIns.Installed(true, "2.81.1117.0");
+                form.Press("btnStep2Check");
+                form.Press("btnNext");
+                AssertOn(form, "panStep4");
+                form.Press("btnNext");
+                AssertOn(form, "panStep5");
+            }
+        }
+    }
+}
