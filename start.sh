@@ -10,6 +10,9 @@ mkdir -p "$framework" "$machine/registry" "$HOME/.mono/registry/CurrentUser/soft
 cp stubs/caspol/bin/Debug/net48/caspol.exe "$framework/"
 rm -rf "$machine/erpweb"
 cp -r stubs/erpweb "$machine/erpweb"
+mkdir "$machine/erpweb/Tools"
+cp stubs/dotnetfx/bin/Debug/net48/dotnetfx.exe "$machine/erpweb/Tools/dotnetfx2.0.exe"
+cp stubs/mdac/bin/Debug/net48/mdac.exe "$machine/erpweb/Tools/mdac.exe"
 python3 -m http.server 8765 --bind 127.0.0.1 --directory "$machine/erpweb" >/dev/null 2>&1 &
 server=$!
 trap 'kill $server' EXIT

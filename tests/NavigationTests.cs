@@ -52,14 +52,8 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
         [Fact]
         public void WithMdacNewEnoughStep2GoesStraightToStep4ThenStep5()
         {
-            StandIns.Installed(false, "2.81.1117.0");
-            using (Deployment form = Wizard.Start())
+            using (Deployment form = Wizard.StartAndPassStep2())
             {
-                form.Check(StandIns.Site);
-                form.Press("btnNext");
-                StandIns.Installed(true, "2.81.1117.0");
-                form.Press("btnStep2Check");
-                form.Press("btnNext");
                 AssertOn(form, "panStep4");
                 form.Press("btnNext");
                 AssertOn(form, "panStep5");

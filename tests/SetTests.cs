@@ -40,15 +40,8 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
         public void WithoutZoneMapStep4ShowsTheErrorInRedUnticksAndSetRetries()
         {
             Registry.CurrentUser.DeleteSubKeyTree(StandIns.ZoneMap);
-            StandIns.Installed(false, "2.81.1117.0");
-            using (Deployment form = Wizard.Start())
+            using (Deployment form = Wizard.StartAndPassStep2())
             {
-                form.Check(StandIns.Site);
-                form.Press("btnNext");
-                StandIns.Installed(true, "2.81.1117.0");
-                form.Press("btnStep2Check");
-                form.Press("btnNext");
-
                 Label error = form.Get<Label>("lblStep4Error");
                 Assert.StartsWith(Wizard.Text("DEPLOYMENT.DOTNETCONFIGURATIONERROR"), error.Text);
                 Assert.Equal(Color.Red, error.ForeColor);

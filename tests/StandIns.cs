@@ -35,6 +35,9 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
             Directory.CreateDirectory(SiteFolder);
             string version = File.ReadAllText(Path.Combine(bin, "../../../../stubs/erpweb/Version.xml"));
             File.WriteAllText(Path.Combine(SiteFolder, "Version.xml"), version.Replace("http://127.0.0.1:8765/", Site));
+            Directory.CreateDirectory(Path.Combine(SiteFolder, "Tools"));
+            File.Copy(Path.Combine(bin, "dotnetfx.exe"), Path.Combine(SiteFolder, "Tools/dotnetfx2.0.exe"));
+            File.Copy(Path.Combine(bin, "mdac.exe"), Path.Combine(SiteFolder, "Tools/mdac.exe"));
 
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(Site);

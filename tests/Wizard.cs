@@ -23,13 +23,32 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
             return form;
         }
 
+        /// <summary>
+        /// Starts the wizard on a machine that has MDAC but not .NET 2.0 and goes on as a user does:
+        /// Check, Next to step 2, .NET installed, Re-check, Next (to step 4).
+        /// </summary>
+        public static Deployment StartAndPassStep2()
+        {
+            StandIns.Installed(false, "2.81.1117.0");
+            Deployment form = Start();
+            form.Check(StandIns.Site);
+            form.Press("btnNext");
+            StandIns.Installed(true, "2.81.1117.0");
+            form.Press("btnStep2Check");
+            form.Press("btnNext");
+            return form;
+        }
+
         public static T Get<T>(this Form form, string name) where T : Control
         {
             return (T)form.Controls.Find(name, true).Single();
         }
 
-        /// <summary>Runs a user action; every message box it shows is read and closed.</summary>
-        public static List<string> Answering(Action action)
+        /// <summary>
+        /// Runs a user action; every message box it shows is read and closed. A box that another
+        /// thread shows may come after the action: it waits for that many boxes (5 s at most).
+        /// </summary>
+        public static List<string> Answering(Action action, int boxes = 0)
         {
             List<string> texts = new List<string>();
             using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
@@ -44,6 +63,8 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
                 };
                 timer.Start();
                 action();
+                for (DateTime end = DateTime.Now.AddSeconds(5); texts.Count < boxes && DateTime.Now < end; Thread.Sleep(10))
+                    Application.DoEvents();
             }
             return texts;
         }
@@ -51,6 +72,14 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
         public static List<string> Press(this Form form, string button)
         {
             return Answering(() => form.Get<Button>(button).PerformClick());
+        }
+
+        /// <summary>Clicks a link label.</summary>
+        public static List<string> Follow(this Form form, string link)
+        {
+            LinkLabel label = form.Get<LinkLabel>(link);
+            MethodInfo onLinkClicked = typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance);
+            return Answering(() => onLinkClicked.Invoke(label, new object[] { new LinkLabelLinkClickedEventArgs(label.Links[0]) }));
         }
 
         /// <summary>Types the address in step 1 and clicks Check.</summary>
