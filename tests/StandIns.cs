@@ -15,7 +15,7 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
     internal static class StandIns
     {
         public const string ZoneMap = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap";
-        public static readonly string Machine = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "clientdeployment-" + Guid.NewGuid().ToString("N"))).FullName;
+        public static readonly string Machine = Path.Combine(Path.GetTempPath(), "clientdeployment-tests");
         public static readonly string Framework = Path.Combine(Machine, "Microsoft.NET/Framework/v2.0.50727");
         public static readonly string SiteFolder = Path.Combine(Machine, "erpweb");
         public static readonly string Site;
@@ -23,6 +23,7 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
         static StandIns()
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory;
+            if (Directory.Exists(Machine)) Directory.Delete(Machine, true);
             Directory.CreateDirectory(Framework);
             File.Copy(Path.Combine(bin, "caspol.exe"), Path.Combine(Framework, "caspol.exe"));
             Directory.SetCurrentDirectory(Machine);

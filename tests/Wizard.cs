@@ -45,7 +45,7 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
         }
 
         /// <summary>
-        /// Runs a user action; every message box it shows is read and closed. A box that another
+        /// Runs a user action; every message box it shows (Mono's MessageBoxForm) is read and closed. A box that another
         /// thread shows may come after the action: it waits for that many boxes (5 s at most).
         /// </summary>
         public static List<string> Answering(Action action, int boxes = 0)
