@@ -11,9 +11,9 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
         {
             using (Deployment form = Wizard.Start())
             {
-                Assert.Equal(new[] { Wizard.Text("DEPLOYMENT.CONNECTTED") }, form.Check(StandIns.Site));
-                Assert.Equal(string.Format(Wizard.Text("DEPLOYMENT.STEP2TITLE"), "2.0"), form.Get<Label>("lblStep2Title").Text);
-                Assert.Equal(string.Format(Wizard.Text("DEPLOYMENT.STEP3TITLE"), "2.8"), form.Get<Label>("lblStep3Title").Text);
+                Assert.Equal(new[] { CResourceManager.GetValue("DEPLOYMENT.CONNECTTED") }, form.Check(StandIns.Site));
+                Assert.Equal(string.Format(CResourceManager.GetValue("DEPLOYMENT.STEP2TITLE"), "2.0"), form.Get<Label>("lblStep2Title").Text);
+                Assert.Equal(string.Format(CResourceManager.GetValue("DEPLOYMENT.STEP3TITLE"), "2.8"), form.Get<Label>("lblStep3Title").Text);
                 Assert.Equal(StandIns.Site, Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Priratec\Online ERP").GetValue("LastestAddress"));
                 Assert.True(form.Get<Button>("btnNext").Enabled);
             }
@@ -24,7 +24,7 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
         {
             using (Deployment form = Wizard.Start())
             {
-                Assert.Equal(new[] { Wizard.Text("DEPLOYMENT.CONNECTTED") }, form.Check(StandIns.SiteFolder));
+                Assert.Equal(new[] { CResourceManager.GetValue("DEPLOYMENT.CONNECTTED") }, form.Check(StandIns.SiteFolder));
                 Assert.True(form.Get<Button>("btnNext").Enabled);
             }
         }
@@ -34,9 +34,9 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
         {
             using (Deployment form = Wizard.Start())
             {
-                Assert.Equal(new[] { Wizard.Text("DEPLOYMENT.ADDRESSEMPTY") }, form.Check("http://"));
+                Assert.Equal(new[] { CResourceManager.GetValue("DEPLOYMENT.ADDRESSEMPTY") }, form.Check("http://"));
                 string message = Assert.Single(form.Check(StandIns.Site + "nothing/"));
-                Assert.StartsWith(Wizard.Text("DEPLOYMENT.ADDRESSERROR") + "\r\n", message);
+                Assert.StartsWith(CResourceManager.GetValue("DEPLOYMENT.ADDRESSERROR") + "\r\n", message);
                 Assert.False(form.Get<Button>("btnNext").Enabled);
                 Assert.Null(Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Priratec\Online ERP"));
             }

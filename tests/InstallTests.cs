@@ -25,16 +25,16 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
         {
             using (Deployment form = OnStep2())
             {
-                Assert.Equal(new[] { string.Format(Wizard.Text("DEPLOYMENT.DOWNLOADANDINSTALLDOTNET"), "2.0") }, form.Press("btnStep2Check"));
+                Assert.Equal(new[] { string.Format(CResourceManager.GetValue("DEPLOYMENT.DOWNLOADANDINSTALLDOTNET"), "2.0") }, form.Press("btnStep2Check"));
                 form.Follow("lblStep2LocalFile");
                 Assert.False(File.Exists(Path.Combine(Templates, "dotnetfx.exe")));
-                Assert.Equal(new[] { Wizard.Text("DEPLOYMENT.CHECKSUCCEED") }, form.Press("btnStep2Check"));
+                Assert.Equal(new[] { CResourceManager.GetValue("DEPLOYMENT.CHECKSUCCEED") }, form.Press("btnStep2Check"));
                 form.Press("btnNext");
 
-                Assert.Equal(new[] { string.Format(Wizard.Text("DEPLOYMENT.DOWNLOADANDINSTALLMDAS"), "2.8") }, form.Press("btnStep3Check"));
+                Assert.Equal(new[] { string.Format(CResourceManager.GetValue("DEPLOYMENT.DOWNLOADANDINSTALLMDAS"), "2.8") }, form.Press("btnStep3Check"));
                 form.Follow("lblStep3LocalFile");
                 Assert.False(File.Exists(Path.Combine(Templates, "mdac.exe")));
-                Assert.Equal(new[] { Wizard.Text("DEPLOYMENT.CHECKSUCCEED") }, form.Press("btnStep3Check"));
+                Assert.Equal(new[] { CResourceManager.GetValue("DEPLOYMENT.CHECKSUCCEED") }, form.Press("btnStep3Check"));
                 form.Press("btnNext");
                 Assert.True(form.Get<Panel>("panStep4").Visible);
             }

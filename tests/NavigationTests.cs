@@ -20,7 +20,7 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
                 form.Press("btnNext");
                 AssertOn(form, "panStep5");
                 Assert.Equal(2, form.Get<CheckedListBox>("chkStep4Content").CheckedItems.Count);
-                Assert.Equal(Wizard.Text("DEPLOYMENT.FINISHTITLE"), form.Get<Button>("btnNext").Text);
+                Assert.Equal(CResourceManager.GetValue("DEPLOYMENT.FINISHTITLE"), form.Get<Button>("btnNext").Text);
                 form.Press("btnNext");
                 Assert.False(form.Visible);
             }
@@ -36,7 +36,7 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
                 AssertOn(form, "panStep2");
                 Assert.False(form.Get<Button>("btnNext").Enabled);
                 StandIns.Installed(true, null);
-                Assert.Equal(new[] { Wizard.Text("DEPLOYMENT.CHECKSUCCEED") }, form.Press("btnStep2Check"));
+                Assert.Equal(new[] { CResourceManager.GetValue("DEPLOYMENT.CHECKSUCCEED") }, form.Press("btnStep2Check"));
                 form.Press("btnNext");
                 AssertOn(form, "panStep3");
                 StandIns.Installed(true, "2.81.1117.0");

@@ -43,7 +43,7 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
             using (Deployment form = Wizard.StartAndPassStep2())
             {
                 Label error = form.Get<Label>("lblStep4Error");
-                Assert.StartsWith(Wizard.Text("DEPLOYMENT.DOTNETCONFIGURATIONERROR"), error.Text);
+                Assert.StartsWith(CResourceManager.GetValue("DEPLOYMENT.DOTNETCONFIGURATIONERROR"), error.Text);
                 Assert.Equal(Color.Red, error.ForeColor);
                 Assert.Empty(form.Get<CheckedListBox>("chkStep4Content").CheckedItems);
                 Assert.False(form.Get<Button>("btnNext").Enabled);

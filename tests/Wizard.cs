@@ -88,11 +88,6 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
             form.Get<TextBox>("txtStep1Address").Text = address;
             return form.Press("btnStep1Check");
         }
-
-        public static string Text(string key)
-        {
-            return CResourceManager.GetValue(key);
-        }
     }
 
     /// <summary>
