@@ -19,7 +19,7 @@ namespace Priratec.Windows.Forms.ClientDeployment {
             string szRet = key;
             try {
                 // Resource names are looked up upper-cased, so callers may pass keys in any case.
-                string SearchKey = key.ToUpper();            
+                string SearchKey = key.ToUpperInvariant();            
                 string szCurNation = System.Globalization.CultureInfo.CurrentCulture.Name.ToLower();
                 //預設語系為CN
                 //如果為TW將另作處理

@@ -469,8 +469,13 @@ namespace Priratec.Windows.Forms.ClientDeployment
             {
                 if (_operatorInfo.DotNetVer.Contains(_versionInfo.DotNetVer))
                 {
-                    btnStep4Set_Click(sender, e);
-                    StepShow(panStep5);
+                    if (_versionInfo.MDACRequire && !CompareVersion(_operatorInfo.MDACVer, _versionInfo.MDACVer))
+                        StepShow(panStep3);
+                    else
+                    {
+                        StepShow(panStep4);
+                        if (btnNext.Enabled) StepShow(panStep5);
+                    }
                 }
                 else StepShow(panStep2);
             }
@@ -521,7 +526,7 @@ namespace Priratec.Windows.Forms.ClientDeployment
         private void SetupIETrustedSite()
         {
             string tmpServicename = txtStep1Address.Text;
-            tmpServicename = tmpServicename.Replace("http://", "").Replace("www.", "");
+            tmpServicename = tmpServicename.Replace("https://", "").Replace("http://", "").Replace("www.", "");
             if (tmpServicename.IndexOf("/") >= 0)
             {
                 tmpServicename = tmpServicename.Substring(0, tmpServicename.IndexOf("/"));
@@ -536,10 +541,10 @@ namespace Priratec.Windows.Forms.ClientDeployment
             {
                 switch (Thread.CurrentThread.CurrentUICulture.Name.ToUpper())
                 {
-                    case "ZH_TW":
+                    case "ZH-TW":
                         msg = string.Format("瀏覽器信任站點加入錯誤，如果您的作業系統是WIN7(含)以上，請手動將要訪問的網址加入到信任站點，以確保WINFORM正確執行.\r\n當前用戶({0}\r\n)其餘配置完成，請關閉所有IE流覽器後重新開啟進入", System.Environment.UserName);
                         break;
-                    case "EN_US":
+                    case "EN-US":
                         msg = string.Format("浏览器信任站点加入错误，如果您的作业系统是WIN7(含)以上，请手动将要访问的网址加入到信任站点，以确保WINFORM正确执行.\r\n当前用户({0}\r\n)其余配置完成，請關閉所有IE流覽器後重新開啟進入", System.Environment.UserName);
                         break;
                     default:

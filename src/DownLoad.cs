@@ -140,13 +140,13 @@ namespace Priratec.Windows.Forms.ClientDeployment
 				try
 				{
 					if(DownLoadFile(_remotingFile,_localFile))
-						DialogResult=DialogResult.OK;
+						Invoke(new MethodInvoker(delegate{DialogResult=DialogResult.OK;}));
 					else
-						DialogResult=DialogResult.Cancel;
+						Invoke(new MethodInvoker(delegate{DialogResult=DialogResult.Cancel;}));
 				}
 				catch (Exception expError)
 				{
-					DialogResult=DialogResult.Cancel;
+					Invoke(new MethodInvoker(delegate{DialogResult=DialogResult.Cancel;}));
 					string message="";
 					switch(System.Threading.Thread.CurrentThread.CurrentCulture.Name.ToUpper())
 					{
@@ -166,7 +166,7 @@ namespace Priratec.Windows.Forms.ClientDeployment
 			}
 			finally
 			{
-				Close();
+				if(DialogResult==DialogResult.None && IsHandleCreated) BeginInvoke(new MethodInvoker(Close));
 				_thread.Abort();
 			}
 			System.Threading.Thread.Sleep(500);
@@ -177,6 +177,7 @@ namespace Priratec.Windows.Forms.ClientDeployment
 		public bool DownLoadFile(string remotingFile, string localFile)
 		{
 			bool success=false;
+			FileStream outputFileStream=null;
 			try
 			{
 				if(File.Exists(localFile)) File.Delete(localFile);
@@ -205,14 +206,14 @@ namespace Priratec.Windows.Forms.ClientDeployment
 				long lengthofthefile=100000000; 
 				long i=0;
 
-				if (webRes.ContentLength > 0)
+				if (webRes.ContentLength != 0)
 				{
-					lengthofthefile = webRes.ContentLength;
+					if (webRes.ContentLength > 0) lengthofthefile = webRes.ContentLength;
 					long sizeOfTheFiles = lengthofthefile/1024;
 					float percent=0;
-					pBar.Value=0;
-					pBar.Maximum=(int) lengthofthefile;
-					FileStream outputFileStream = new FileStream(localFile, FileMode.Create, FileAccess.Write);
+					Invoke(new MethodInvoker(delegate{pBar.Value=0;}));
+					Invoke(new MethodInvoker(delegate{pBar.Maximum=(int) lengthofthefile;}));
+					outputFileStream = new FileStream(localFile, FileMode.Create, FileAccess.Write);
 
 					byte[] buffer = new byte[5120];
 					int bytesRead;
@@ -220,7 +221,7 @@ namespace Priratec.Windows.Forms.ClientDeployment
 					{
 						outputFileStream.Write(buffer, 0, bytesRead);
 						i=i+bytesRead;
-						pBar.Value=(int)i;
+						Invoke(new MethodInvoker(delegate{pBar.Value=(int)i;}));
 						if(buffer.Length > bytesRead) 
 						{// last block
 							if(bytesRead > 0) 
@@ -242,7 +243,7 @@ namespace Priratec.Windows.Forms.ClientDeployment
 							break;
 						}
 					}
-					pBar.Value=pBar.Maximum;
+					Invoke(new MethodInvoker(delegate{pBar.Value=pBar.Maximum;}));
 					stream.Close();
 					outputFileStream.Close();
 					if(_isCancel == false)
@@ -252,6 +253,7 @@ namespace Priratec.Windows.Forms.ClientDeployment
 			}
 			catch (Exception exp)
 			{
+				if(outputFileStream != null) outputFileStream.Close();
 				try
 				{
 					if(File.Exists(localFile))

@@ -56,11 +56,16 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
         }
 
         [Fact]
-        public void DownLoadRunsToTheEndAndReturnsOk()
+        public void DownLoadRunsToTheEndAndReturnsOkTouchingItsControlsOnlyFromTheirThread()
         {
             string localFile = Path.Combine(StandIns.Machine, "downloads/mdac.exe");
-            using (DownLoad downLoad = new DownLoad { RemotingFile = StandIns.Site + "Tools/mdac.exe", LocalFile = localFile })
-                Assert.Equal(DialogResult.OK, downLoad.ShowDialog());
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                using (DownLoad downLoad = new DownLoad { RemotingFile = StandIns.Site + "Tools/mdac.exe", LocalFile = localFile })
+                    Assert.Equal(DialogResult.OK, downLoad.ShowDialog());
+            }
+            finally { Control.CheckForIllegalCrossThreadCalls = false; }
             Assert.Equal(File.ReadAllBytes(Path.Combine(StandIns.SiteFolder, "Tools/mdac.exe")), File.ReadAllBytes(localFile));
         }
 

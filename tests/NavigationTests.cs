@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Priratec.Windows.Forms.ClientDeployment.Tests
@@ -11,9 +12,9 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
         }
 
         [Fact]
-        public void WithDotNetPresentNextRunsTheSettingsShowsStep5AndFinishCloses()
+        public void WithDotNetAndMdacPresentNextRunsTheSettingsShowsStep5AndFinishCloses()
         {
-            StandIns.Installed(true, null);
+            StandIns.Installed(true, "2.81.1117.0");
             using (Deployment form = Wizard.Start())
             {
                 form.Check(StandIns.Site);
@@ -23,6 +24,26 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
                 Assert.Equal(CResourceManager.GetValue("DEPLOYMENT.FINISHTITLE"), form.Get<Button>("btnNext").Text);
                 form.Press("btnNext");
                 Assert.False(form.Visible);
+            }
+        }
+
+        [Fact]
+        public void WithDotNetPresentNextStopsOnStep3WithoutMdacAndOnStep4WhenTheSettingsFail()
+        {
+            StandIns.Installed(true, null);
+            using (Deployment form = Wizard.Start())
+            {
+                form.Check(StandIns.Site);
+                form.Press("btnNext");
+                AssertOn(form, "panStep3");
+                StandIns.Installed(true, "2.81.1117.0");
+                form.Press("btnStep3Check");
+                form.Press("btnPrevious");
+                Registry.CurrentUser.DeleteSubKeyTree(StandIns.ZoneMap);
+                form.Press("btnNext");
+                AssertOn(form, "panStep4");
+                Assert.StartsWith(CResourceManager.GetValue("DEPLOYMENT.DOTNETCONFIGURATIONERROR"), form.Get<Label>("lblStep4Error").Text);
+                Assert.True(form.Get<Button>("btnStep4Set").Visible);
             }
         }
 

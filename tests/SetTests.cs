@@ -21,7 +21,7 @@ namespace Priratec.Windows.Forms.ClientDeployment.Tests
         [Fact]
         public void SetGrantsTheSiteOneCodeGroupAndTrustsItsHost()
         {
-            StandIns.Installed(true, null);
+            StandIns.Installed(true, "2.81.1117.0");
             SetUp(StandIns.Site);
             SetUp(StandIns.Site);
             string[] groups = File.ReadAllLines(Path.Combine(StandIns.Framework, "policy.txt"));
