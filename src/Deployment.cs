@@ -686,7 +686,7 @@ namespace Priratec.Windows.Forms.ClientDeployment
                         {
                             case "DotNet": _versionInfo.DotNetVer = node.Attributes["Version"].Value; break;
                             case "MDAC":
-                                _versionInfo.MDACRequire = (node.Attributes["Require"].Value == "T") ? true : false;
+                                _versionInfo.MDACRequire = node.Attributes["Require"].Value == "T";
                                 _versionInfo.MDACVer = node.Attributes["Version"].Value;
                                 break;
                             case "MSMDAC": _versionInfo.MSMDACUrl = node.Attributes["Url"].Value; break;
@@ -756,7 +756,7 @@ namespace Priratec.Windows.Forms.ClientDeployment
             panStep3.Visible = false;
             panStep4.Visible = false;
             panStep5.Visible = false;
-            btnPrevious.Enabled = (panel == panStep1) ? false : true;
+            btnPrevious.Enabled = panel != panStep1;
             btnNext.Enabled = false;
             if (panel == panStep5)
             {

@@ -194,7 +194,7 @@ namespace Priratec.Windows.Forms.ClientDeployment
 				if(GlobalProxySelection.Select != null && GlobalProxySelection.Select is WebProxy)
 				{
 					WebProxy vProxy = (WebProxy)GlobalProxySelection.Select;
-					if ((vProxy != null))
+					if (vProxy != null)
 					{
 						vProxy.Credentials = CredentialCache.DefaultCredentials;
 						webReq.Proxy = vProxy;
