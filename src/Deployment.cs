@@ -819,16 +819,16 @@ namespace Priratec.Windows.Forms.ClientDeployment
         {
             string[] ver1 = version1.Split('.');
             string[] ver2 = version2.Split('.');
-            bool flag = false;
+            bool isAtLeast = false;
             if (ver1.Length >= 2 && ver2.Length >= 2)
             {
                 int v1major = int.Parse(ver1[0]);
                 int v1minor = int.Parse(ver1[1]);
                 int v2major = int.Parse(ver2[0]);
                 int v2minor = int.Parse(ver2[1]);
-                if (v1major > v2major || (v1major == v2major && v1minor >= v2minor)) flag = true;
+                if (v1major > v2major || (v1major == v2major && v1minor >= v2minor)) isAtLeast = true;
             }
-            return flag;
+            return isAtLeast;
         }
 
         private OperatorInfo _operatorInfo;
