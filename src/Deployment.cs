@@ -838,9 +838,7 @@ namespace Priratec.Windows.Forms.ClientDeployment
             ArrayList vers = new ArrayList ();
             try
             {
-                string[] subKeys = null;
-                RegistryKey localMachine = Registry.LocalMachine;
-                subKeys = localMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey(".NETFramework").OpenSubKey("policy").GetSubKeyNames();
+                string[] subKeys = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey(".NETFramework").OpenSubKey("policy").GetSubKeyNames();
                 foreach (string keyName in subKeys)
                     if (keyName.IndexOf("v") >= 0 && keyName.IndexOf(".") >= 0)
                         vers.Add(keyName.Substring(1));
@@ -854,8 +852,7 @@ namespace Priratec.Windows.Forms.ClientDeployment
             string ver = string.Empty;
             try
             {
-                RegistryKey localMachine = Registry.LocalMachine;
-                ver = (string)(localMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey("DataAccess").GetValue("FullInstallVer", ""));
+                ver = (string)Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey("Microsoft").OpenSubKey("DataAccess").GetValue("FullInstallVer", "");
             }
             catch { }
             return ver;
