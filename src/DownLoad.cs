@@ -203,16 +203,14 @@ namespace Priratec.Windows.Forms.ClientDeployment
 				WebResponse webRes  = webReq.GetResponse();
 				Stream stream = webRes.GetResponseStream();
 
-				long lengthofthefile=100000000; 
-				long i=0;
+				long fileLength=100000000; 
+				long bytesReceived=0;
 
 				if (webRes.ContentLength != 0)
 				{
-					if (webRes.ContentLength > 0) lengthofthefile = webRes.ContentLength;
-					long sizeOfTheFiles = lengthofthefile/1024;
-					float percent=0;
+					if (webRes.ContentLength > 0) fileLength = webRes.ContentLength;
 					Invoke(new MethodInvoker(delegate{pBar.Value=0;}));
-					Invoke(new MethodInvoker(delegate{pBar.Maximum=(int) lengthofthefile;}));
+					Invoke(new MethodInvoker(delegate{pBar.Maximum=(int) fileLength;}));
 					outputFileStream = new FileStream(localFile, FileMode.Create, FileAccess.Write);
 
 					byte[] buffer = new byte[5120];
@@ -220,23 +218,8 @@ namespace Priratec.Windows.Forms.ClientDeployment
 					while((bytesRead = stream.Read(buffer, 0, buffer.Length)) > 0)
 					{
 						outputFileStream.Write(buffer, 0, bytesRead);
-						i=i+bytesRead;
-						Invoke(new MethodInvoker(delegate{pBar.Value=(int)i;}));
-						if(buffer.Length > bytesRead) 
-						{// last block
-							if(bytesRead > 0) 
-							{
-								percent = percent + bytesRead/1024;
-							}
-							else 
-							{//download over
-								percent = sizeOfTheFiles;
-							}
-						}
-						else 
-						{
-							percent = percent+5;
-						}
+						bytesReceived=bytesReceived+bytesRead;
+						Invoke(new MethodInvoker(delegate{pBar.Value=(int)bytesReceived;}));
 						if(_isCancel == true)
 						{
 							success=false;
