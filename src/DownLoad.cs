@@ -209,8 +209,7 @@ namespace Priratec.Windows.Forms.ClientDeployment
 				if (webRes.ContentLength != 0)
 				{
 					if (webRes.ContentLength > 0) fileLength = webRes.ContentLength;
-					Invoke(new MethodInvoker(delegate{pBar.Value=0;}));
-					Invoke(new MethodInvoker(delegate{pBar.Maximum=(int) fileLength;}));
+					Invoke(new MethodInvoker(delegate{pBar.Value=0; pBar.Maximum=(int) fileLength;}));
 					outputFileStream = new FileStream(localFile, FileMode.Create, FileAccess.Write);
 
 					byte[] buffer = new byte[5120];
